@@ -185,7 +185,7 @@ public class ColorPickerViewModel : ObservableObject, IDisposable
         }
         else
         {
-            ReferenceColor = Color.FromArgb((int)(color.R * (255 / max)), (int)(color.G * (255 / max)), (int)(color.B * (255 / max)));
+            ReferenceColor = Color.FromArgb((int)(color.R * 255 / max), (int)(color.G * 255 / max), (int)(color.B * 255 / max));
         }
         CalculatePositions();
     }
@@ -231,7 +231,7 @@ public class ColorPickerViewModel : ObservableObject, IDisposable
         else
         {
             _sliderValue = max / 255.0;
-            _referenceColor = Color.FromArgb((int)(_color.R * (255 / max)), (int)(_color.G * (255 / max)), (int)(_color.B * (255 / max)));
+            _referenceColor = Color.FromArgb((int)(_color.R * 255 / max), (int)(_color.G * 255 / max), (int)(_color.B * 255 / max));
             Color = _color;
         }
         OnPropertyChanged(nameof(SliderValue));
