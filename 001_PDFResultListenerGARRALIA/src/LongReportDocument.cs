@@ -337,7 +337,7 @@ namespace PDFResultListener_GARRALIA
             container.Background("#eeeeee").Border(1).BorderColor("#005CB9").Padding(8).Table(table =>
             {
                 var coverPageData = LongPdfReportMacroProvider.GetLongReportCoverPageData(currentStepResultModelTree, _headerMacro);
-                var resultData = coverPageData.testResultCoverPageData;
+                var resultData = coverPageData.coverPageData;
                 var testName = ComponentSettings<TestSettings>.Current.TestName;
 
                 var operatorNote = resultData.FirstOrDefault(x => x.Name == "Operator Note");
@@ -412,7 +412,7 @@ namespace PDFResultListener_GARRALIA
             // child. This also sets the field that ComposeCoverPage reads.
             currentStepResultModelTree = model.Children[0];
             var coverPageData = LongPdfReportMacroProvider.GetLongReportCoverPageData(currentStepResultModelTree, _headerMacro);
-            var resultData = coverPageData.testResultCoverPageData;
+            var resultData = coverPageData.coverPageData;
             var resultTestCoverData = resultData.GetEnumerator();
 
             return container.Page(page =>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TestPlanner.PluginDevelopment.Sync;
-using TestPlanner.PluginDevelopment.Sync.Model;
 
 namespace PDFResultListener_GARRALIA
 {

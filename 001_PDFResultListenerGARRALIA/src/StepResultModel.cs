@@ -182,7 +182,8 @@ namespace PDFResultListener_GARRALIA
             // inside the loop, and changing the live list during enumeration would throw.
             foreach (var c in parentModel.Children.ToList())
             {
-                if (c is LoopModel loopModel)
+                // Only the newest iteration takes the result; earlier ones are complete.
+                if (c is LoopModel loopModel && c == parentModel.Children.Last())
                 {
                     if (loopModel.IsCompleted == false)
                     {
@@ -194,6 +195,7 @@ namespace PDFResultListener_GARRALIA
                         // A completed iteration is left as it is, and the clone starts a new one.
                         var iteration = CreateLoopModel(parentModel);
                         iteration.Children.Add(clone);
+                        iteration.Result = parentClone.Result;
                     }
                 }
             }

@@ -12,6 +12,7 @@ namespace PDFResultListener_GARRALIA.Gui
         /// not an empty string.
         /// </summary>
         public string OperatoreNote { get; set; }
+        public Verdict Verdict { get; }
         /// <summary>
         /// Shows the verdict as a message, an icon style and a brush. Each resource key must exist
         /// in reachable resources, because FindResource throws when a key is missing.

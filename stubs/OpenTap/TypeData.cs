@@ -194,12 +194,28 @@ namespace OpenTap
         private static readonly Lazy<Type[]> _types = new Lazy<Type[]>(LoadTypes);
         private static readonly Lazy<IStackedTypeDataProvider[]> _providers = new Lazy<IStackedTypeDataProvider[]>(() =>
             _types.Value
-                .Where(t => typeof(IStackedTypeDataProvider).IsAssignableFrom(t) && !t.IsAbstract && !t.IsInterface && t.GetConstructor(Type.EmptyTypes) != null)
+                .Where(IsProvider)
                 .Select(t => (IStackedTypeDataProvider)Activator.CreateInstance(t))
                 .OrderByDescending(p => p.Priority)
                 .ToArray());
 
         public static IStackedTypeDataProvider[] Providers => _providers.Value;
+
+        /// <summary>
+        /// A type whose fields name a type that cannot load (WPF under Mono) cannot be checked: it
+        /// is no provider.
+        /// </summary>
+        private static bool IsProvider(Type type)
+        {
+            try
+            {
+                return typeof(IStackedTypeDataProvider).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && type.GetConstructor(Type.EmptyTypes) != null;
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
+        }
 
         public static Type FindType(string name)
         {

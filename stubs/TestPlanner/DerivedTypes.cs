@@ -95,6 +95,15 @@ namespace TestPlanner.PluginDevelopment.DerivedTypes
 
         [Display("Image Path", Group: "Results", Order: 101)]
         public string ImagePath { get; set; }
+
+        /// <summary>
+        /// Publishes ImagePath as a one-row "Image" result table while picture publishing is on.
+        /// </summary>
+        public void PublishImage()
+        {
+            if (EnablePicturePublishing)
+                Results.Publish(new ResultTable("Image", new[] { new ResultColumn("ImagePath", new[] { ImagePath }) }));
+        }
     }
 
     public abstract class InformativeTestStepBase : TestStep

@@ -49,16 +49,17 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
 
         public IEnumerable<IMemberData> GetMembers()
         {
-            // The attachment member is listed after all inner members.
-            return innerType.GetMembers().Concat(new[] { TestPlanLongReportAttachmentMember });
+            // The attached members are listed after all inner members.
+            return innerType.GetMembers().Concat(new[] { TestPlanLongReportAttachmentMember, TestPlanShortReportAttachmentTypeData.TestPlanShortReportAttachmentMember, TestPlanTPSVersionProperty.TestPlanTPSVersionMember });
         }
 
         public IMemberData GetMember(string name)
         {
-            // The attachment name is checked before the inner type is asked.
-            if (name == TestPlanLongReportAttachmentMember.Name)
+            // The attached names are checked before the inner type is asked.
+            var attachedMember = GetMembers().OfType<TestPlanLongReportAttachmentMemberData>().FirstOrDefault(x => x.Name == name);
+            if (attachedMember != null)
             {
-                return TestPlanLongReportAttachmentMember;
+                return attachedMember;
             }
             return innerType.GetMember(name);
         }
