@@ -224,7 +224,8 @@ namespace OpenTap
 
         private static Type[] LoadTypes()
         {
-            var folder = Path.GetDirectoryName(typeof(PluginManager).Assembly.Location);
+            // CodeBase is where the engine was loaded from, also when a test runner shadow-copies it.
+            var folder = Path.GetDirectoryName(new Uri(typeof(PluginManager).Assembly.CodeBase).LocalPath);
             foreach (var file in Directory.GetFiles(folder, "*.dll"))
             {
                 try
