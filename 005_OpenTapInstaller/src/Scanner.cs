@@ -160,7 +160,7 @@ namespace OpenTap.Installer
 
         void Error(string v)
         {
-            AddToken(OptionToken.Error, v);
+            AddToken(OptionToken.Error, v, idx);
         }
     }
 }

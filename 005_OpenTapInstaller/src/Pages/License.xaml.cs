@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
-using OpenTap.Installer.Model;
 using System.ComponentModel;
 namespace OpenTap.Installer.Pages
 {

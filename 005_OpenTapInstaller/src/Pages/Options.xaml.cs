@@ -1,4 +1,3 @@
-using OpenTap.Installer.Model;
 using System;
 using System.IO;
 using System.Windows;

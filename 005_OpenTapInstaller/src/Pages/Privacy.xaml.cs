@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.Imaging;
-using OpenTap.Installer.Model;
 using System.Windows.Navigation;
 using System.ComponentModel;
 
