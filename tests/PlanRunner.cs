@@ -14,16 +14,27 @@ namespace Tests
     {
         public static (TestPlanRun Run, string Log) Run(TestPlan plan, params IResultListener[] listeners)
         {
-            var log = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(log);
+            TestPlanRun run = null;
+            var log = Console(() => run = plan.Execute(listeners));
+            return (run, log);
+        }
+
+        /// <summary>
+        /// What the action printed on the console.
+        /// </summary>
+        public static string Console(Action action)
+        {
+            var output = new StringWriter();
+            var console = System.Console.Out;
+            System.Console.SetOut(output);
             try
             {
-                return (plan.Execute(listeners), log.ToString());
+                action();
+                return output.ToString();
             }
             finally
             {
-                Console.SetOut(console);
+                System.Console.SetOut(console);
             }
         }
 

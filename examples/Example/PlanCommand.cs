@@ -1,20 +1,38 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.IO;
 using OpenTap;
+using PDFResultListener_GARRALIA;
+using Variables;
+using Variables.ViewModels;
 
 namespace Example
 {
     /// <summary>
-    /// PLAN_FILE: loads the plan, runs it through the engine and prints each step's name, verdict and
-    /// enabled [Output] values, then the plan's verdict.
+    /// PLAN_FILE [--report FOLDER] [GLOBAL_VARIABLE ...]: loads the plan, runs it through the engine
+    /// (with the PDF report listener writing a long and a short report into FOLDER, when given) and
+    /// prints each step's name, verdict and enabled [Output] values, then the plan's verdict, then
+    /// the global variables named after the plan file with the values the Expression Steps left in
+    /// them.
     /// </summary>
     internal static class PlanCommand
     {
         public static int Run(string[] args)
         {
             var plan = TestPlan.Load(args[0]);
-            var run = plan.Execute();
+            var reportFolder = args.Length > 2 && args[1] == "--report" ? args[2] : null;
+            var listeners = reportFolder == null ? new IResultListener[0] : new IResultListener[]
+            {
+                new PDFReportResultListener
+                {
+                    LongReportPath = Path.Combine(reportFolder, "LongReport.pdf"),
+                    ShortReportPath = Path.Combine(reportFolder, "ShortReport.pdf")
+                }
+            };
+            var globals = ComponentSettings<GlobalVariableSettings>.Current.Variables;
+            globals.AddRange(args.Skip(reportFolder == null ? 1 : 3).Select(name => new VariableViewModel { Name = name }));
+            var run = plan.Execute(listeners);
             foreach (var step in plan.ChildTestSteps.RecursivelyGetAllTestSteps(TestStepSearch.EnabledOnly))
             {
                 var outputs = step.GetType().GetProperties()
@@ -23,6 +41,8 @@ namespace Example
                 Console.WriteLine($"{step.Name}: {step.Verdict} {string.Join(", ", outputs)}".TrimEnd());
             }
             Console.WriteLine($"Plan '{plan.Name}': {run.Verdict}");
+            foreach (var variable in globals)
+                Console.WriteLine($"{variable.Name} = {variable.Value}");
             return 0;
         }
     }

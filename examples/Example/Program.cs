@@ -10,11 +10,13 @@ namespace Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe PLAN_FILE | colour #RRGGBB [edit ...] | python LINE [LINE ...]");
+                Console.WriteLine("usage: Example.exe PLAN_FILE [--report FOLDER] [GLOBAL_VARIABLE ...] | colour #RRGGBB [edit ...] | python LINE [LINE ...]");
                 return 2;
             }
             switch (args[0])
             {
+                case "colour": return ColourCommand.Run(args);
+                case "python": return PythonCommand.Run(args);
                 default:
                     return PlanCommand.Run(args);
             }

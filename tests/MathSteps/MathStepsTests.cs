@@ -13,21 +13,11 @@ namespace Tests.MathSteps
         [Fact]
         public void ExampleRunsTheSamplePlanFile()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
-            Console.SetOut(output);
-            try
-            {
-                Example.Program.Main(new[] { "MathSteps.TapPlan" });
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            Assert.Contains("Multiply: Pass IntegerResult = 35", output.ToString());
-            Assert.Contains("Shift left: Pass IntegerResult = 12", output.ToString());
-            Assert.Contains("Cast to integer: Pass IntegerOutput = 2", output.ToString());
-            Assert.Contains("Plan 'Math steps': Pass", output.ToString());
+            var output = PlanRunner.Console(() => Example.Program.Main(new[] { "MathSteps.TapPlan" }));
+            Assert.Contains("Multiply: Pass IntegerResult = 35", output);
+            Assert.Contains("Shift left: Pass IntegerResult = 12", output);
+            Assert.Contains("Cast to integer: Pass IntegerOutput = 2", output);
+            Assert.Contains("Plan 'Math steps': Pass", output);
         }
 
         [Theory]

@@ -1,0 +1,211 @@
+using System;
+using System.IO;
+using System.Linq;
+using MathOperationsTestSteps;
+using OpenTap;
+using OpenTap.Plugins.BasicSteps;
+using PDFResultListener_GARRALIA;
+using PDFResultListener_GARRALIA.AttachedProperties;
+using TestPlanner.PluginDevelopment;
+using UglyToad.PdfPig;
+using Xunit;
+
+namespace Tests.Reports
+{
+    public class ReportTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "reports-" + Guid.NewGuid());
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_folder))
+                Directory.Delete(_folder, true);
+        }
+
+        private static GenericOperationsStep Multiply(string name, int a, int b, double upperLimit = 100)
+        {
+            return new GenericOperationsStep
+            {
+                Name = name, Type = TypeEnum.Integer, Integer1 = a, Integer2 = b, Expression = "Input1 * Input2",
+                LimitType = LimitType.Between, LowerLimit = 0, UpperLimit = upperLimit, Unit = "V", DataFormat = "F1"
+            };
+        }
+
+        private static ITestStep Group(string name, params ITestStep[] children)
+        {
+            var group = new SequenceStep { Name = name };
+            foreach (var child in children)
+                group.ChildTestSteps.Add(child);
+            return group;
+        }
+
+        /// <summary>
+        /// Runs the plan with the listener writing both reports into the test's folder.
+        /// </summary>
+        private (PDFReportResultListener Listener, string Log) Run(TestPlan plan)
+        {
+            var listener = new PDFReportResultListener
+            {
+                LongReportPath = Path.Combine(_folder, "long.pdf"),
+                ShortReportPath = Path.Combine(_folder, "short.pdf")
+            };
+            return (listener, PlanRunner.Run(plan, listener).Log);
+        }
+
+        private static TestPlan Plan(params ITestStep[] steps)
+        {
+            var plan = new TestPlan { Name = "Power" };
+            foreach (var step in steps)
+                plan.ChildTestSteps.Add(step);
+            return plan;
+        }
+
+        private static string[] Pages(string path)
+        {
+            using (var document = PdfDocument.Open(path))
+                return document.GetPages().Select(p => string.Join(" ", p.GetWords().Select(w => w.Text))).ToArray();
+        }
+
+        [Fact]
+        public void LongReportHasACoverAndAPagePerGroupWithEachStepsResult()
+        {
+            var (listener, _) = Run(Plan(Group("Supply", Multiply("Voltage", 7, 5), Multiply("Current", 6, 7, upperLimit: 10))));
+            var pages = Pages(listener.LongReportPath);
+            Assert.Equal(2, pages.Length);
+            Assert.Contains("Power Detailed Report", pages[0]);
+            Assert.Contains("TEST RESULT: Fail", pages[0]);
+            Assert.Contains("SUPPLY", pages[1]);
+            Assert.Contains("1.1 Voltage 0.0 35 100.0 V Pass", pages[1]);
+            Assert.Contains("1.2 Current 0.0 42 10.0 V Fail", pages[1]);
+        }
+
+        [Fact]
+        public void ExampleWritesBothReportsOfTheSamplePlan()
+        {
+            var output = PlanRunner.Console(() => Example.Program.Main(new[] { "Report.TapPlan", "--report", _folder }));
+            Assert.Contains("Report written: " + Path.Combine(_folder, "LongReport.pdf"), output);
+            Assert.Contains("TEST SOFTWARE VERSION: 1.2.0", Pages(Path.Combine(_folder, "LongReport.pdf"))[0]);
+            Assert.Contains("2 Load steps - 0 - 1 - 2 Pass", Pages(Path.Combine(_folder, "ShortReport.pdf"))[1]);
+        }
+
+        [Fact]
+        public void ShortReportHasARowPerGroup()
+        {
+            var (listener, _) = Run(Plan(Group("Supply", Multiply("Voltage", 7, 5)), Group("Load", Multiply("Current", 6, 7, upperLimit: 10))));
+            var pages = Pages(listener.ShortReportPath);
+            Assert.Contains("Power Report", pages[0]);
+            Assert.Contains("1 Supply Pass", pages[1]);
+            Assert.Contains("2 Load Fail", pages[1]);
+        }
+
+        [Fact]
+        public void ValidAttachmentIsAppendedAndAnInvalidOneLeftOut()
+        {
+            var plan = Plan(Group("Supply", Multiply("Voltage", 7, 5)));
+            var (first, _) = Run(plan);
+            var attachment = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            File.Copy(first.LongReportPath, attachment);
+            try
+            {
+                TestPlanLongReportAttachmentProperty.SetValue(plan, attachment);
+                TestPlanShortReportAttachmentProperty.SetValue(plan, attachment + ".missing");
+                var (listener, log) = Run(plan);
+                Assert.Equal(4, Pages(listener.LongReportPath).Length);
+                Assert.Equal(2, Pages(listener.ShortReportPath).Length);
+                Assert.DoesNotContain("Error", log);
+            }
+            finally
+            {
+                File.Delete(attachment);
+            }
+        }
+
+        [Fact]
+        public void CoverShowsSoftwareVersionAndExecutionSettingsSavedWithThePlan()
+        {
+            var plan = Plan(Group("Supply", Multiply("Voltage", 7, 5)));
+            TestPlanTPSVersionProperty.SetValue(plan, "2.4.1");
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".TapPlan");
+            plan.Save(file);
+            var loaded = TestPlan.Load(file);
+            File.Delete(file);
+            var settings = ComponentSettings<TestSettings>.Current;
+            settings.DutName = "PSU-12";
+            settings.DutSn = "SN0042";
+            settings.OperatorName = "Ada";
+            settings.OperatorNote = "Bench 3";
+            try
+            {
+                var (listener, _) = Run(loaded);
+                var cover = Pages(listener.LongReportPath)[0];
+                Assert.Contains("TEST SOFTWARE VERSION: 2.4.1", cover);
+                Assert.Contains("DUT NAME: PSU-12", cover);
+                Assert.Contains("DUT SN: SN0042", cover);
+                Assert.Contains("OPERATOR NAME: Ada", cover);
+                Assert.Contains("OPERATOR NOTE: Bench 3", cover);
+            }
+            finally
+            {
+                settings.DutName = settings.DutSn = settings.OperatorNote = null;
+            }
+        }
+
+        [Fact]
+        public void LoopIterationsAreNumberedEachWithItsSteps()
+        {
+            var loop = new RepeatStep { Name = "Sweep", Count = 3 };
+            loop.ChildTestSteps.Add(Multiply("Voltage", 7, 5));
+            loop.ChildTestSteps.Add(Multiply("Current", 6, 7));
+            var (listener, _) = Run(Plan(loop));
+            var page = Pages(listener.LongReportPath)[1];
+            Assert.Contains("1.0 Sweep - 0", page);
+            Assert.Contains("1.0.1 Voltage", page);
+            Assert.Contains("1.2 Sweep - 0 - 1 - 2", page);
+            Assert.Contains("1.2.2 Current", page);
+            Assert.Equal(6, page.Split(new[] { " Voltage", " Current" }, StringSplitOptions.None).Length - 1);
+        }
+
+        [Fact]
+        public void EmptyPlanLogsNoAvailableData()
+        {
+            var (listener, log) = Run(Plan());
+            Assert.Contains("No available data to create PDF report.", log);
+            Assert.False(File.Exists(listener.LongReportPath));
+        }
+
+        [Fact]
+        public void MacroStringsPickAndOrderTheColumns()
+        {
+            var root = PdfReportAPI.GetResultModelsTree(PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5)))).Run, out _);
+            var step = root.Children[0].Children[0];
+            step.Result.Data = new LimitResultModel();
+            var names = LongPdfReportMacroProvider.GetLongReportResultData(step, "<Status><Name><Unknown><Order>").Select(x => x.Name);
+            Assert.Equal(new[] { "Status", "Name", "Order" }, names);
+        }
+
+        [Fact]
+        public void BetweenLimitsAreFormattedAndOthersLeftAsGiven()
+        {
+            var between = new LimitResultModel { LimitType = LimitType.Between, DataFormat = "F2", LowerLimit = 3.14159, Result = 3 };
+            var array = new LimitResultModel { LimitType = LimitType.Array, DataFormat = "F2", LowerLimit = 3.14159 };
+            Assert.Equal("3.14", between.LowerLimit);
+            Assert.Equal(3, between.Result);
+            Assert.Equal(3.14159, array.LowerLimit);
+        }
+
+        [Fact]
+        public void NumberingSkipsUnpublishedAndDisabledGroups()
+        {
+            var hidden = Group("Hidden", Multiply("Voltage", 1, 1));
+            hidden.Enabled = false;
+            var unpublished = Multiply("Quiet", 1, 1);
+            unpublished.EnablePublish = false;
+            var plan = Plan(hidden, Group("Supply", unpublished, Multiply("Voltage", 7, 5)));
+            var root = PdfReportAPI.GetResultModelsTree(PlanRunner.Run(plan).Run, out _);
+            PdfReportAPI.OrderStepResultModels(root);
+            Assert.Null(root.Children[0].Order);
+            Assert.Equal("1", root.Children[1].Order);
+            Assert.Equal("1.1", root.Children[1].Children[1].Order);
+        }
+    }
+}
