@@ -44,10 +44,12 @@ namespace OpenTap.Installer
         public List<string> AdditionalRepositories { get; set; } = new List<string>();
 
         /// <summary>
-        /// The OpenTAP package for each architecture. With none, no OpenTAP is installed.
+        /// The OpenTAP package for each architecture. With none, no OpenTAP is installed. Name is the
+        /// path of the local package file; when it is missing, Version is downloaded for
+        /// Architecture (x86 or x64).
         /// </summary>
         [XmlElement("OpenTap")]
-        public List<OpenTapPackage> OpenTap { get; set; } = new List<OpenTapPackage>();
+        public List<PackageSpecifier> OpenTap { get; set; } = new List<PackageSpecifier>();
 
         [XmlElement("OptionGroup")]
         public List<OptionGroup> OptionGroups { get; set; } = new List<OptionGroup>();
@@ -60,21 +62,5 @@ namespace OpenTap.Installer
             using (var stream = File.OpenRead(path))
                 return (InstallerConfiguration)new XmlSerializer(typeof(InstallerConfiguration)).Deserialize(stream);
         }
-    }
-
-    /// <summary>
-    /// Name is the path of the local package file; when it is missing, Version is downloaded for
-    /// Architecture (x86 or x64).
-    /// </summary>
-    public class OpenTapPackage
-    {
-        [XmlAttribute]
-        public string Name { get; set; }
-
-        [XmlAttribute]
-        public string Version { get; set; }
-
-        [XmlAttribute]
-        public string Architecture { get; set; }
     }
 }
