@@ -75,7 +75,7 @@ namespace PDFResultListener_GARRALIA
 		{
 			_loopId = parentModel.Id;
 			Id = _loopId;
-			_loopName = Name = parentModel.Name + " - " + iterationNumber.ToString();
+			_loopName = Name = parentModel.Step.Name + " - " + iterationNumber.ToString();
 			parentModel.Name = _loopName;
 			Step = parentModel.Step;
 			IterationNumber = iterationNumber;

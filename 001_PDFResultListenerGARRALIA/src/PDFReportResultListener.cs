@@ -100,30 +100,33 @@ namespace PDFResultListener_GARRALIA
             if (settings.EnableOperationNotePopUp)
                 settings.OperatorNote = AskOperatorNote(planRun.Verdict);
 
-            var runCounts = new Dictionary<Guid, int>();
+            // Runs are counted per step under the node that takes them, so a step inside a loop
+            // iteration starts again at 1 in the next iteration.
+            var runCounts = new Dictionary<(StepResultModel, Guid), int>();
             foreach (var stepRun in _stepRuns)
             {
                 var model = _tree.Descendants().FirstOrDefault(x => x.Id == stepRun.TestStepId && !(x is LoopModel));
                 if (model == null)
                     continue;
-                runCounts.TryGetValue(stepRun.TestStepId, out var runCount);
-                runCounts[stepRun.TestStepId] = ++runCount;
+                var parent = CurrentNode(model.Parent);
+                runCounts.TryGetValue((parent, stepRun.TestStepId), out var runCount);
+                runCounts[(parent, stepRun.TestStepId)] = ++runCount;
                 var result = CreateResultModel(stepRun, model);
                 result.RunCount = runCount;
 
                 if (model.Parent?.Step is LoopTestStep)
                 {
-                    var iteration = model.Clone();
+                    var iteration = CloneSubtree(model);
                     iteration.Result = result;
-                    StepResultModel.AddStepResultToLoop(iteration, model.Parent);
+                    StepResultModel.AddStepResultToLoop(iteration, parent);
                 }
                 else if (runCount > 1)
                 {
-                    _tree.InsertResultModelValue(stepRun.TestStepId, model.Parent, result);
+                    parent.InsertResultModelValue(stepRun.TestStepId, parent, result);
                 }
                 else
                 {
-                    _tree.SetResultModelValue(stepRun.TestStepId, result);
+                    parent.SetResultModelValue(stepRun.TestStepId, result);
                 }
             }
             ForcedToPass = _tree.Descendants().Any(x => x.Result?.ForcedToPass == true);
@@ -136,6 +139,31 @@ namespace PDFResultListener_GARRALIA
             if (EnableShortReport)
                 WriteReport(() => PdfReportAPI.GenerateShortReport(planRun, _tree, EnableLogo, LogoPath, ShortReportHeaderMacro, ShortReportResultMacro, ShortReportPath),
                     ShortReportPath, TestPlanShortReportAttachmentProperty.IsAttachmentValid(plan) ? TestPlanShortReportAttachmentProperty.GetValue(plan) : null);
+        }
+
+        /// <summary>
+        /// The node that a run of the model's steps goes to: below a loop that has iterations, the
+        /// model's copy in the newest iteration.
+        /// </summary>
+        private StepResultModel CurrentNode(StepResultModel model)
+        {
+            if (model.Parent == null)
+                return model;
+            var parent = CurrentNode(model.Parent);
+            var iteration = parent.Children.LastOrDefault(x => x is LoopModel) ?? parent;
+            return iteration.Children.FirstOrDefault(x => x.Id == model.Id && !(x is LoopModel)) ?? model;
+        }
+
+        /// <summary>
+        /// Clone copies the child list but shares the child nodes; a loop iteration needs its own
+        /// nodes at every depth to hold the runs made in it.
+        /// </summary>
+        private static StepResultModel CloneSubtree(StepResultModel model)
+        {
+            var copy = model.Clone();
+            copy.Children = model.Children.Select(CloneSubtree).ToList();
+            copy.Children.ForEach(x => x.Parent = copy);
+            return copy;
         }
 
         private ResultModel CreateResultModel(TestStepRun stepRun, StepResultModel model)

@@ -10,7 +10,7 @@ namespace Example
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: Example.exe PLAN_FILE [--report FOLDER] [GLOBAL_VARIABLE ...] | colour #RRGGBB [edit ...] | python LINE [LINE ...]");
+                Console.WriteLine("usage: Example.exe PLAN_FILE [--report FOLDER] [VARIABLE | local:VARIABLE ...] | colour #RRGGBB [edit ...] | python LINE [LINE ...]");
                 return 2;
             }
             switch (args[0])

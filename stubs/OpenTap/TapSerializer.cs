@@ -77,7 +77,7 @@ namespace OpenTap
             }
         }
 
-        private static void ReadMembers(XElement element, object obj)
+        internal static void ReadMembers(XElement element, object obj)
         {
             foreach (var member in SettingMembers(obj))
             {

@@ -222,11 +222,15 @@ namespace OpenTap
             return _types.Value.FirstOrDefault(t => t.FullName == name);
         }
 
+        /// <summary>
+        /// The engine's folder. CodeBase is where the engine was loaded from, also when a test
+        /// runner shadow-copies it.
+        /// </summary>
+        public static string Folder => Path.GetDirectoryName(new Uri(typeof(PluginManager).Assembly.CodeBase).LocalPath);
+
         private static Type[] LoadTypes()
         {
-            // CodeBase is where the engine was loaded from, also when a test runner shadow-copies it.
-            var folder = Path.GetDirectoryName(new Uri(typeof(PluginManager).Assembly.CodeBase).LocalPath);
-            foreach (var file in Directory.GetFiles(folder, "*.dll"))
+            foreach (var file in Directory.GetFiles(Folder, "*.dll"))
             {
                 try
                 {

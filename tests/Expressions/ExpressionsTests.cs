@@ -102,13 +102,14 @@ namespace Tests.Expressions
             var output = PlanRunner.Console(() =>
             {
                 Example.Program.Main(new[] { "python", "ex_x = 6*7", "print(ex_x)", "print(ex_y)" });
-                Example.Program.Main(new[] { "Expressions.TapPlan", "total" });
+                Example.Program.Main(new[] { "Expressions.TapPlan", "local:total" });
             });
             Assert.Contains("print(ex_x)\n42\nsuccess: True", output.Replace("\r", ""));
             Assert.Contains("name 'ex_y' is not defined\nsuccess: False", output.Replace("\r", ""));
             Assert.Contains("ex_x = 42", output);
             Assert.Contains("Misspelt name: Error", output);
             Assert.Contains("total = 50", output);
+            Assert.Equal(50, LocalVariablesPanelViewModel.LocalVariablesTable.Single(x => x.Name == "total").Value);
         }
     }
 }

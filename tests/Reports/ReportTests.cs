@@ -7,6 +7,7 @@ using OpenTap.Plugins.BasicSteps;
 using PDFResultListener_GARRALIA;
 using PDFResultListener_GARRALIA.AttachedProperties;
 using TestPlanner.PluginDevelopment;
+using TestPlanner.PluginDevelopment.DerivedTypes;
 using UglyToad.PdfPig;
 using Xunit;
 
@@ -79,13 +80,35 @@ namespace Tests.Reports
             Assert.Contains("1.2 Current 0.0 42 10.0 V Fail", pages[1]);
         }
 
+        /// <summary>
+        /// The README's report command, run from the repository root: the sample settings files give
+        /// the cover its DUT data and logo, and the sample plan names its logo and attachment by
+        /// paths from there.
+        /// </summary>
         [Fact]
-        public void ExampleWritesBothReportsOfTheSamplePlan()
+        public void ExampleWritesBothReportsOfTheSamplePlanWithTheSampleSettings()
         {
-            var output = PlanRunner.Console(() => Example.Program.Main(new[] { "Report.TapPlan", "--report", _folder }));
-            Assert.Contains("Report written: " + Path.Combine(_folder, "LongReport.pdf"), output);
-            Assert.Contains("TEST SOFTWARE VERSION: 1.2.0", Pages(Path.Combine(_folder, "LongReport.pdf"))[0]);
-            Assert.Contains("2 Load steps - 0 - 1 - 2 Pass", Pages(Path.Combine(_folder, "ShortReport.pdf"))[1]);
+            var root = Path.GetDirectoryName(new Uri(typeof(ReportTests).Assembly.CodeBase).LocalPath);
+            while (!File.Exists(Path.Combine(root, "Program.sln")))
+                root = Path.GetDirectoryName(root);
+            var folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = root;
+            try
+            {
+                var output = PlanRunner.Console(() => Example.Program.Main(new[] { "examples/Example/Report.TapPlan", "--report", _folder }));
+                Assert.Contains("Report written: " + Path.Combine(_folder, "LongReport.pdf"), output);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
+            var cover = Pages(Path.Combine(_folder, "LongReport.pdf"))[0];
+            foreach (var field in new[] { "DUT NAME: PSU-12", "DUT PN: PN-1200-24", "DUT SN: SN0042", "DUT REVISION: B", "OPERATOR NAME: Ada", "STATION: Bench 3", "TEST SOFTWARE VERSION: 1.2.0" })
+                Assert.Contains(field, cover);
+            using (var document = PdfDocument.Open(Path.Combine(_folder, "LongReport.pdf")))
+                Assert.Single(document.GetPage(1).GetImages());
+            Assert.Contains("2.1 Load steps - 1", Pages(Path.Combine(_folder, "LongReport.pdf"))[2]);
+            Assert.Contains("2 Load steps - 2 Pass", Pages(Path.Combine(_folder, "ShortReport.pdf"))[1]);
         }
 
         [Fact]
@@ -121,19 +144,16 @@ namespace Tests.Reports
         }
 
         [Fact]
-        public void CoverShowsSoftwareVersionAndExecutionSettingsSavedWithThePlan()
+        public void CoverShowsSoftwareVersionFromThePlanFileAndDutDataFromTheSettingsFile()
         {
-            var plan = Plan(Group("Supply", Multiply("Voltage", 7, 5)));
-            TestPlanTPSVersionProperty.SetValue(plan, "2.4.1");
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".TapPlan");
-            plan.Save(file);
+            File.WriteAllText(file, "<TestPlan><Name>Power</Name><TestPlan.TPSVersion>2.4.1</TestPlan.TPSVersion><Steps>" +
+                "<TestStep type=\"OpenTap.Plugins.BasicSteps.SequenceStep\"><ChildTestSteps><TestStep type=\"MathOperationsTestSteps.GenericOperationsStep\">" +
+                "<Expression>Input1 * Input2</Expression></TestStep></ChildTestSteps></TestStep></Steps></TestPlan>");
             var loaded = TestPlan.Load(file);
             File.Delete(file);
             var settings = ComponentSettings<TestSettings>.Current;
-            settings.DutName = "PSU-12";
-            settings.DutSn = "SN0042";
-            settings.OperatorName = "Ada";
-            settings.OperatorNote = "Bench 3";
+            settings.OperatorNote = "Calibrated";
             try
             {
                 var (listener, _) = Run(loaded);
@@ -142,27 +162,48 @@ namespace Tests.Reports
                 Assert.Contains("DUT NAME: PSU-12", cover);
                 Assert.Contains("DUT SN: SN0042", cover);
                 Assert.Contains("OPERATOR NAME: Ada", cover);
-                Assert.Contains("OPERATOR NOTE: Bench 3", cover);
+                Assert.Contains("OPERATOR NOTE: Calibrated", cover);
             }
             finally
             {
-                settings.DutName = settings.DutSn = settings.OperatorNote = null;
+                settings.OperatorNote = null;
+            }
+        }
+
+        /// <summary>
+        /// A step whose output rises by 5 on each run, from 20.
+        /// </summary>
+        public class RisingStep : ExtTestStep
+        {
+            private int _runs;
+
+            [Output]
+            public double Value { get; private set; }
+
+            public override void Run()
+            {
+                Value = 20 + 5 * _runs++;
+                LimitCheck();
+                PublishResults();
             }
         }
 
         [Fact]
-        public void LoopIterationsAreNumberedEachWithItsSteps()
+        public void LoopIterationsHoldTheirOwnRunsAtEveryDepthAndTakeTheLoopsName()
         {
-            var loop = new RepeatStep { Name = "Sweep", Count = 3 };
-            loop.ChildTestSteps.Add(Multiply("Voltage", 7, 5));
+            var loop = new RepeatStep { Name = "Sweep", Count = 2 };
+            loop.ChildTestSteps.Add(Group("Inner", new RisingStep { Name = "Rise", LimitType = LimitType.Between, UpperLimit = 22 }));
             loop.ChildTestSteps.Add(Multiply("Current", 6, 7));
             var (listener, _) = Run(Plan(loop));
             var page = Pages(listener.LongReportPath)[1];
+            Assert.Contains("SWEEP - 1", page);
             Assert.Contains("1.0 Sweep - 0", page);
-            Assert.Contains("1.0.1 Voltage", page);
-            Assert.Contains("1.2 Sweep - 0 - 1 - 2", page);
-            Assert.Contains("1.2.2 Current", page);
-            Assert.Equal(6, page.Split(new[] { " Voltage", " Current" }, StringSplitOptions.None).Length - 1);
+            Assert.Contains("1.0.1.1 Rise 0 20 22 Pass", page);
+            Assert.Contains("1.0.2 Current", page);
+            Assert.Contains("1.1 Sweep - 1", page);
+            Assert.Contains("1.1.1.1 Rise 0 25 22 Fail", page);
+            Assert.Contains("1.1.2 Current", page);
+            Assert.Equal(2, page.Split(new[] { " Rise " }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]

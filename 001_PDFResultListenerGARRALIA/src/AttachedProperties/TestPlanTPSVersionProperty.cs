@@ -4,7 +4,8 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
 {
     /// <summary>
     /// The plan's test software version, a TestPlan member listed by
-    /// TestPlanLongReportAttachmentTypeData. Returns null when no version has been set.
+    /// TestPlanLongReportAttachmentTypeData and set in the plan file. Returns null when no version has
+    /// been set.
     /// </summary>
     public class TestPlanTPSVersionProperty
     {
@@ -14,11 +15,6 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
         public static string GetValue(TestPlan plan)
         {
             return TestPlanTPSVersionMember.GetValue(plan) as string;
-        }
-
-        public static void SetValue(TestPlan plan, string version)
-        {
-            TestPlanTPSVersionMember.SetValue(plan, version);
         }
     }
 }
