@@ -54,15 +54,17 @@ namespace OpenTap.Installer
             InstallerPath = Assembly.GetEntryAssembly()?.Location;
             Is64BitSupported = Environment.Is64BitOperatingSystem;
             ExistingInstallation = ExistingInstallation.GetExistingInstallation(configuration);
-            KeepExisting = ExistingInstallation != null;
+            // Only an installation with a folder can be kept: a WiX one has none.
+            KeepExisting = ExistingInstallation?.Location != null;
 
-            // An installation keeps its bitness; a new one takes the machine's.
+            // An installation keeps its bitness; a new one takes x64 when both the machine and the
+            // configuration have it.
             if (configuration.OpenTap.Count == 0)
                 InstallationOption = InstallationOption.NoTap;
             else if (ExistingInstallation != null && ExistingInstallation.Bitness != InstallationOption.None)
                 InstallationOption = ExistingInstallation.Bitness;
             else
-                InstallationOption = Is64BitSupported ? InstallationOption.X64 : InstallationOption.X86;
+                InstallationOption = Is64BitSupported && configuration.OpenTap.Any(o => string.Equals(o.Architecture, "x64", StringComparison.OrdinalIgnoreCase)) ? InstallationOption.X64 : InstallationOption.X86;
 
             // The Destination page picks the same default folders.
             Destination = ExistingInstallation?.Location?.Trim('\"') ?? Path.Combine(InstallationOption == InstallationOption.X86 && Is64BitSupported ? "C:\\Program Files (x86)" : "C:\\Program Files", configuration.DefaultInstallDir);

@@ -92,6 +92,7 @@ namespace OpenTap.Installer
                     {
                         finished = true;
                         ShowPage(InstallerPages.Failed);
+                        MessageBox.Show(this, message, Configuration.Name + " Setup failed", MessageBoxButton.OK, MessageBoxImage.Error);
                     });
                     return install;
                 case InstallerPages.Failed:

@@ -63,12 +63,18 @@ namespace Tests.Installer
         }
 
         [Fact]
-        public void Start_WithoutOpenTapEntries_InstallsNoOpenTap()
+        public void Start_TakesAnArchitectureTheOpenTapEntriesHave_OrNoOpenTap()
         {
             var configuration = Sample();
             configuration.ID = Guid.NewGuid().ToString().ToUpperInvariant();
-            configuration.OpenTap.Clear();
+            configuration.OpenTap.RemoveAll(o => o.Architecture == "x64");
 
+            // On a 64-bit machine too: the configuration has no x64 entry.
+            var model = new InstallerViewModel(new string[0], configuration);
+            Assert.Equal(InstallationOption.X86, model.InstallationOption);
+            Assert.Equal(Path.Combine(model.Is64BitSupported ? "C:\\Program Files (x86)" : "C:\\Program Files", "Example Test Station"), model.Destination);
+
+            configuration.OpenTap.Clear();
             Assert.Equal(InstallationOption.NoTap, new InstallerViewModel(new string[0], configuration).InstallationOption);
         }
     }
