@@ -13,7 +13,6 @@ namespace OpenTap
         public string Description { get; }
         public string[] Group { get; }
         public double Order { get; }
-        public bool Collapsed { get; }
 
         public DisplayAttribute(string Name, string Description = "", string Group = null, double Order = 0, bool Collapsed = false, params string[] Groups)
         {
@@ -21,7 +20,6 @@ namespace OpenTap
             this.Description = Description;
             this.Group = Groups != null && Groups.Length > 0 ? Groups : Group == null ? new string[0] : new[] { Group };
             this.Order = Order;
-            this.Collapsed = Collapsed;
         }
     }
 

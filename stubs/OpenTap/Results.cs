@@ -2,7 +2,6 @@
 // step, and the result listeners that the plan run tells.
 using System;
 using System.IO;
-using System.Linq;
 
 namespace OpenTap
 {
@@ -22,7 +21,6 @@ namespace OpenTap
     {
         public string Name { get; }
         public ResultColumn[] Columns { get; }
-        public int Rows => Columns.Length == 0 ? 0 : Columns.Max(c => c.Data.Length);
 
         public ResultTable(string name, ResultColumn[] columns)
         {

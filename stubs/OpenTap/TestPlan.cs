@@ -38,23 +38,16 @@ namespace OpenTap
             File.WriteAllText(path, new TapSerializer().SerializeToString(this));
         }
 
-        public TestPlanRun Execute()
-        {
-            return Execute(new IResultListener[0]);
-        }
-
         public TestPlanRun Execute(IEnumerable<IResultListener> resultListeners)
         {
             var run = new TestPlanRun(this, resultListeners.ToList());
             run.Notify(l => l.OnTestPlanRunStart(run));
-            var watch = Stopwatch.StartNew();
             foreach (var step in ChildTestSteps.Where(x => x.Enabled))
             {
-                run.RunStep(step, Guid.Empty);
+                run.RunStep(step);
                 if (step.Verdict > run.Verdict)
                     run.Verdict = step.Verdict;
             }
-            run.Duration = watch.Elapsed;
             run.Notify(l => l.OnTestPlanRunCompleted(run, Stream.Null));
             return run;
         }
@@ -73,11 +66,9 @@ namespace OpenTap
             StartTime = DateTime.Now;
         }
 
-        public Guid Id { get; } = Guid.NewGuid();
         public string TestPlanName { get; }
         public string TestPlanXml { get; }
         public DateTime StartTime { get; }
-        public TimeSpan Duration { get; internal set; }
         public Verdict Verdict { get; internal set; }
 
         internal void Notify(Action<IResultListener> action)
@@ -99,9 +90,9 @@ namespace OpenTap
         /// A step whose rules do not hold is not run: its rule message is logged and it gets Error.
         /// An exception out of Run is logged and gives Error too.
         /// </summary>
-        internal void RunStep(ITestStep step, Guid parentRunId)
+        internal void RunStep(ITestStep step)
         {
-            var stepRun = new TestStepRun(step, parentRunId);
+            var stepRun = new TestStepRun(step);
             step.Verdict = Verdict.NotSet;
             Notify(l => l.OnTestStepRunStart(stepRun));
             var watch = Stopwatch.StartNew();
@@ -141,23 +132,14 @@ namespace OpenTap
 
     public class TestStepRun
     {
-        internal TestStepRun(ITestStep step, Guid parent)
+        internal TestStepRun(ITestStep step)
         {
             TestStepId = step.Id;
-            TestStepName = step.Name;
-            TestStepTypeName = step.GetType().FullName;
-            Parent = parent;
             StartTime = DateTime.Now;
         }
 
         public Guid Id { get; } = Guid.NewGuid();
         public Guid TestStepId { get; }
-        public string TestStepName { get; }
-        public string TestStepTypeName { get; }
-        /// <summary>
-        /// The parent step's run Id, or Guid.Empty for a step straight under the plan.
-        /// </summary>
-        public Guid Parent { get; }
         public DateTime StartTime { get; }
         public TimeSpan Duration { get; internal set; }
         public Verdict Verdict { get; internal set; }

@@ -25,8 +25,7 @@ namespace OpenTap
     public enum TestStepSearch
     {
         All,
-        EnabledOnly,
-        NotEnabledOnly
+        EnabledOnly
     }
 
     public interface ITapPlugin
@@ -52,13 +51,11 @@ namespace OpenTap
     {
         public Func<bool> IsValid { get; }
         public string ErrorMessage { get; }
-        public string[] PropertyNames { get; }
 
-        public ValidationRule(Func<bool> isValid, string errorMessage, string[] propertyNames)
+        public ValidationRule(Func<bool> isValid, string errorMessage)
         {
             IsValid = isValid;
             ErrorMessage = errorMessage;
-            PropertyNames = propertyNames;
         }
     }
 
@@ -66,7 +63,7 @@ namespace OpenTap
     {
         public void Add(Func<bool> isValid, string errorMessage, params string[] propertyNames)
         {
-            Add(new ValidationRule(isValid, errorMessage, propertyNames));
+            Add(new ValidationRule(isValid, errorMessage));
         }
     }
 
@@ -105,14 +102,16 @@ namespace OpenTap
         }
 
         /// <summary>
-        /// Depth first, each step before its children.
+        /// Depth first, each step before its children. EnabledOnly leaves out a disabled step and
+        /// the steps under it, which do not run either.
         /// </summary>
         public IEnumerable<ITestStep> RecursivelyGetAllTestSteps(TestStepSearch stepSearch)
         {
             foreach (var step in this)
             {
-                if (stepSearch == TestStepSearch.All || step.Enabled == (stepSearch == TestStepSearch.EnabledOnly))
-                    yield return step;
+                if (stepSearch == TestStepSearch.EnabledOnly && !step.Enabled)
+                    continue;
+                yield return step;
                 foreach (var child in step.ChildTestSteps.RecursivelyGetAllTestSteps(stepSearch))
                     yield return child;
             }
@@ -172,7 +171,7 @@ namespace OpenTap
         {
             foreach (var child in ChildTestSteps.Where(x => x.Enabled))
             {
-                PlanRun.RunStep(child, StepRun.Id);
+                PlanRun.RunStep(child);
                 UpgradeVerdict(child.Verdict);
             }
         }

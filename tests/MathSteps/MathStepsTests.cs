@@ -20,6 +20,23 @@ namespace Tests.MathSteps
             Assert.Contains("Plan 'Math steps': Pass", output);
         }
 
+        [Fact]
+        public void ExampleListsNoStepUnderADisabledSequence()
+        {
+            var plan = new TestPlan { Name = "Disabled" };
+            var group = new SequenceStep { Name = "Off", Enabled = false };
+            group.ChildTestSteps.Add(new GenericBitOperationsTestStep { Name = "Skipped child", Expression = "Lsh(Input1, Input2)" });
+            plan.ChildTestSteps.Add(group);
+            plan.ChildTestSteps.Add(new GenericBitOperationsTestStep { Name = "Runs", Integer1 = 1, Integer2 = 2, Expression = "Lsh(Input1, Input2)" });
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".TapPlan");
+            plan.Save(file);
+            var output = PlanRunner.Console(() => Example.Program.Main(new[] { file }));
+            File.Delete(file);
+            Assert.Contains("Runs: Pass IntegerResult = 4", output);
+            Assert.DoesNotContain("Off", output);
+            Assert.DoesNotContain("Skipped child", output);
+        }
+
         [Theory]
         [InlineData(TypeEnum.Integer, "Input1 * Input2", 35)]
         [InlineData(TypeEnum.Double, "Input1 / Input2", 1.4)]
