@@ -145,7 +145,7 @@ namespace PDFResultListener_GARRALIA
         /// The node that a run of the model's steps goes to: below a loop that has iterations, the
         /// model's copy in the newest iteration.
         /// </summary>
-        private StepResultModel CurrentNode(StepResultModel model)
+        private static StepResultModel CurrentNode(StepResultModel model)
         {
             if (model.Parent == null)
                 return model;
