@@ -91,23 +91,24 @@ namespace Tests.Reports
             var root = Path.GetDirectoryName(new Uri(typeof(ReportTests).Assembly.CodeBase).LocalPath);
             while (!File.Exists(Path.Combine(root, "Program.sln")))
                 root = Path.GetDirectoryName(root);
+            var longReport = Path.Combine(_folder, "LongReport.pdf");
             var folder = Environment.CurrentDirectory;
             Environment.CurrentDirectory = root;
             try
             {
                 var output = PlanRunner.Console(() => Example.Program.Main(new[] { "examples/Example/Report.TapPlan", "--report", _folder }));
-                Assert.Contains("Report written: " + Path.Combine(_folder, "LongReport.pdf"), output);
+                Assert.Contains("Report written: " + longReport, output);
             }
             finally
             {
                 Environment.CurrentDirectory = folder;
             }
-            var cover = Pages(Path.Combine(_folder, "LongReport.pdf"))[0];
+            var pages = Pages(longReport);
             foreach (var field in new[] { "DUT NAME: PSU-12", "DUT PN: PN-1200-24", "DUT SN: SN0042", "DUT REVISION: B", "OPERATOR NAME: Ada", "STATION: Bench 3", "TEST SOFTWARE VERSION: 1.2.0" })
-                Assert.Contains(field, cover);
-            using (var document = PdfDocument.Open(Path.Combine(_folder, "LongReport.pdf")))
+                Assert.Contains(field, pages[0]);
+            using (var document = PdfDocument.Open(longReport))
                 Assert.Single(document.GetPage(1).GetImages());
-            Assert.Contains("2.1 Load steps - 1", Pages(Path.Combine(_folder, "LongReport.pdf"))[2]);
+            Assert.Contains("2.1 Load steps - 1", pages[2]);
             Assert.Contains("2 Load steps - 2 Pass", Pages(Path.Combine(_folder, "ShortReport.pdf"))[1]);
         }
 
