@@ -212,7 +212,11 @@ namespace OpenTap.Installer
             {
                 tokens.RemoveAt(0);
                 OptionBase subLicense = ParseLicensesAny(tokens);
-                // Drops the token that closes the group.
+                // Drops the token that closes the group; anything else, or nothing, fails.
+                if (tokens.Count == 0 || tokens[0].Token != OptionToken.RParan)
+                {
+                    throw new Exception("Failed to parse license string.");
+                }
                 tokens.RemoveAt(0);
                 return subLicense;
             }

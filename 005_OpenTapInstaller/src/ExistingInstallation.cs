@@ -118,7 +118,8 @@ namespace OpenTap.Installer
                 {
                     foreach (var bit in bitness)
                     {
-                        foreach (var x in hive.OpenSubKey(bit)?.GetSubKeyNames() ?? new string[0])
+                        using var bitKey = hive.OpenSubKey(bit);
+                        foreach (var x in bitKey?.GetSubKeyNames() ?? new string[0])
                         {
                             try
                             {

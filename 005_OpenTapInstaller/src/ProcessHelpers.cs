@@ -155,13 +155,14 @@ namespace OpenTap.Installer
                         if(c == '\r')
                         {
                             // A '\r' at the end of the buffer needs one more read to see whether a
-                            // '\n' follows. This refills buf, so ptr and i are reset to point into
-                            // the new data.
+                            // '\n' follows. This refills buf, so ptr is reset to its start and i to
+                            // one before it, so the loop's next step examines the new data's first
+                            // character.
                             if(ptr >= n)
                             {
                                 n = p.StandardOutput.Read(buf, 0, 256);
                                 ptr = 0;
-                                i = 0;
+                                i = -1;
                             }
                             if(ptr < n && buf[ptr] == '\n')
                             {

@@ -22,7 +22,7 @@ namespace OpenTap.Installer
         {
             // The key name has the form "{ID}_is1", the same one the detection code reads for INNO
             // and smart-installer entries, under HKLM.
-            var reg = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{" + configuration.ID + "}_is1");
+            using var reg = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{" + configuration.ID + "}_is1");
             if (null == reg) throw new Exception("Failed to register application in Add/Remove Programs.");
             
             // The uninstaller is placed under the common application data folder in a subfolder
@@ -92,7 +92,7 @@ namespace OpenTap.Installer
 
             // CreateSubKey is used so the key is guaranteed to exist; DeleteSubKeyTree then does
             // not throw when nothing was registered.
-            var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{" + configuration.ID + "}_is1");
+            using var key = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{" + configuration.ID + "}_is1");
             var installLocation = key.GetValue("InstallLocation")?.ToString();
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{" + configuration.ID + "}_is1");
 

@@ -84,8 +84,13 @@ namespace OpenTap.Installer.Pages
                                     ? "http://download.windowsupdate.com/c/msdownload/update/software/secu/2019/09/windows6.1-kb4474419-v3-x64_b5614c6cea5cb4e198717789633dca16308ef79c.msu" 
                                     : "http://download.windowsupdate.com/c/msdownload/update/software/secu/2019/09/windows6.1-kb4474419-v3-x86_0f687d50402790f340087c576886501b3223bec6.msu",
                                 updatefile);
-                            Fail("Please install the Windows Patch and try running this installer again.");
                         }
+                        Fail("Please install the Windows Patch and try running this installer again.");
+                        return;
+                    }
+                    if (exitCode != 0)
+                    {
+                        Fail($"Failed to install .NET 4.8 Framework exit code: {exitCode}.");
                         return;
                     }
 
@@ -203,7 +208,7 @@ namespace OpenTap.Installer.Pages
                     Directory.CreateDirectory(MainWindow.ViewModel.Destination);
                 }
 
-                // Ensure the user has the right permission to install...
+                // Ensure every user can read and run the installation...
                 LogHeader("Setting permission for installation.");
                 if (!SetDirectoryPermission(MainWindow.ViewModel.Destination))
                 {
@@ -223,7 +228,7 @@ namespace OpenTap.Installer.Pages
 
                     // Download OpenTAP if it is needed...
                     var tappackage = Path.Combine("opentap",MainWindow.ViewModel.InstallationOption.ToString(), "opentap.TapPackage");
-                    if (File.Exists(opentap.Name) == false)
+                    if (File.Exists(tappackage) == false)
                     {
                         LogInfo("Downloading OpenTAP");
                         EnsureDirectory(tappackage);
@@ -462,7 +467,7 @@ namespace OpenTap.Installer.Pages
 
             // set ACL
             var accessRule = new FileSystemAccessRule(sid,
-                                                      FileSystemRights.FullControl,
+                                                      FileSystemRights.ReadAndExecute,
                                                       InheritanceFlags.None, PropagationFlags.NoPropagateInherit, AccessControlType.Allow);
 
 
@@ -472,7 +477,7 @@ namespace OpenTap.Installer.Pages
                 return false;
 
             accessRule = new FileSystemAccessRule(sid,
-                FileSystemRights.FullControl,
+                FileSystemRights.ReadAndExecute,
                 InheritanceFlags.ObjectInherit | InheritanceFlags.ContainerInherit, PropagationFlags.InheritOnly, AccessControlType.Allow);
             dSecurity.ModifyAccessRule(AccessControlModification.Add, accessRule, out modified);
 
