@@ -154,9 +154,11 @@ namespace PDFResultListener_GARRALIA
 
                         // Measures widths in pixels with the GDI font metrics, so the results
                         // depend on the machine's DPI and the fonts installed.
-                        _data.NameWidth = TextRenderer.MeasureText(_data.Name, new System.Drawing.Font("Segoe UI", 14, FontStyle.Bold)).Width;
+                        using (var nameFont = new System.Drawing.Font("Segoe UI", 14, FontStyle.Bold))
+                            _data.NameWidth = TextRenderer.MeasureText(_data.Name, nameFont).Width;
                         // A null value is measured the same as empty text instead of throwing.
-                        _data.ValueWidth = TextRenderer.MeasureText(_data.Value?.ToString(), new System.Drawing.Font("Segoe UI", 10, FontStyle.Regular)).Width;
+                        using (var valueFont = new System.Drawing.Font("Segoe UI", 10, FontStyle.Regular))
+                            _data.ValueWidth = TextRenderer.MeasureText(_data.Value?.ToString(), valueFont).Width;
 
                         stepResultData.Add(_data);
                     }

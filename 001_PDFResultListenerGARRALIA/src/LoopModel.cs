@@ -53,8 +53,8 @@ namespace PDFResultListener_GARRALIA
 			get
 			{
 				// Completed once the recorded children match the loop step's child steps in count
-				// and order; a null Step makes SequenceEqual throw.
-				return Children.Select((x) => x.Id).SequenceEqual(IteratedChildren);
+				// and order; without a Step it is not completed.
+				return Step != null && Children.Select((x) => x.Id).SequenceEqual(IteratedChildren);
 			}
 		}
 

@@ -24,7 +24,7 @@ namespace PDFResultListener_GARRALIA
 
 			var folderPath = Path.GetDirectoryName(reportPath);
 
-			if(!Directory.Exists(folderPath))
+			if(!string.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
 			{
 				Directory.CreateDirectory(folderPath);
 			}
@@ -56,7 +56,7 @@ namespace PDFResultListener_GARRALIA
 
 			var folderPath = Path.GetDirectoryName(reportPath);
 
-			if (!Directory.Exists(folderPath))
+			if (!string.IsNullOrEmpty(folderPath) && !Directory.Exists(folderPath))
 			{
 				Directory.CreateDirectory(folderPath);
 			}

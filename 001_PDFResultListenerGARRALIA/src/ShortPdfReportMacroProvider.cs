@@ -22,9 +22,8 @@ namespace PDFResultListener_GARRALIA
         /// </summary>
         public static (List<TableDataModel>, int, int) GetShortReportHeaderData(StepResultModel currentStepResultModelTree, string planMacroString, TestPlanRun planRun)
         {
-            // The first pass reads the long report cover page macros; every later macro name is
-            // matched against the short header macros instead.
-            var macroList = LongPdfReportMacroProvider.GetLongReportCoverPageMacros(currentStepResultModelTree).GetEnumerator();
+            // Every macro name is matched against the short header macros.
+            var macroList = GetShortReportHeaderMacros(currentStepResultModelTree, planRun).GetEnumerator();
             var macros = SplitMacroString(planMacroString);
 
             List<TableDataModel> table = new List<TableDataModel>();
@@ -161,6 +160,7 @@ namespace PDFResultListener_GARRALIA
             yield return ("Test Name", model.Name);
             yield return ("Test Block Number", model.BlockNumber);
             yield return ("Status", model.Result.Status.ToString());
+            yield return ("Description", model.Description);
             yield return ("Number of Fails", model.NumberOfFails);
             yield return ("Enabled", (model.IsStepEnabled ? "Enabled" : "Disabled"));
         }

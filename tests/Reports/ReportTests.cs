@@ -218,11 +218,33 @@ namespace Tests.Reports
         [Fact]
         public void MacroStringsPickAndOrderTheColumns()
         {
-            var root = PdfReportAPI.GetResultModelsTree(PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5)))).Run, out _);
+            var run = PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5)))).Run;
+            var root = PdfReportAPI.GetResultModelsTree(run, out _);
             var step = root.Children[0].Children[0];
             step.Result.Data = new LimitResultModel();
             var names = LongPdfReportMacroProvider.GetLongReportResultData(step, "<Status><Name><Unknown><Order>").Select(x => x.Name);
             Assert.Equal(new[] { "Status", "Name", "Order" }, names);
+            var header = ShortPdfReportMacroProvider.GetShortReportHeaderData(root, "<Operator><Station>", run).Item1.Select(x => x.Name);
+            Assert.Equal(new[] { "Operator", "Station" }, header);
+        }
+
+        [Fact]
+        public void ReportsNamedWithoutAFolderAreWrittenInTheWorkingFolder()
+        {
+            Directory.CreateDirectory(_folder);
+            var folder = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = _folder;
+            try
+            {
+                var listener = new PDFReportResultListener { LongReportPath = "long.pdf", ShortReportPath = "short.pdf" };
+                PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5))), listener);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = folder;
+            }
+            Assert.True(File.Exists(Path.Combine(_folder, "long.pdf")));
+            Assert.True(File.Exists(Path.Combine(_folder, "short.pdf")));
         }
 
         [Fact]
