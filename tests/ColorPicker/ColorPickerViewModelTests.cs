@@ -69,14 +69,16 @@ namespace Tests.ColorPicker
             Assert.Equal(1.0, model.SliderValue, 6);
         }
 
-        [Fact]
-        public void HexCode_Partial_IsKeptAsTypedAndLeavesColour()
+        [Theory]
+        [InlineData("#12")]
+        [InlineData("#12345")]
+        public void HexCode_Partial_IsKeptAsTypedAndLeavesColour(string typed)
         {
             var model = new ColorPickerViewModel(Color.FromArgb(100, 50, 0));
 
-            model.HexCode = "#12";
+            model.HexCode = typed;
 
-            Assert.Equal("#12", model.HexCode);
+            Assert.Equal(typed, model.HexCode);
             AssertRgb(100, 50, 0, model.Color);
         }
 

@@ -140,19 +140,22 @@ public class ColorPickerViewModel : ObservableObject, IDisposable
         set
         {
             if (value == _hexCode) return;
-            // Only a 7-character "#RRGGBB" or a bare 6-digit code updates the colour. Any other
-            // text is stored as typed, so partial input can be edited.
+            // Only a 7-character "#RRGGBB" or a bare 6-digit code updates the colour; one that is
+            // not a colour throws before it is stored. Any other text is stored as typed, so
+            // partial input can be edited.
             if(value.StartsWith("#") && value.Length == 7)
             {
+                var color = ColorTranslator.FromHtml(value);
                 SetProperty(ref _hexCode, value);
-                Color = ColorTranslator.FromHtml(_hexCode);
+                Color = color;
                 UpdateReferenceColorFromColor();
                 CalculatePositions();
             }
-            else if(value.Length == 6)
+            else if(value.Length == 6 && !value.StartsWith("#"))
             {
+                var color = ColorTranslator.FromHtml("#" + value);
                 SetProperty(ref _hexCode, "#" + value);
-                Color = ColorTranslator.FromHtml(_hexCode);
+                Color = color;
                 UpdateReferenceColorFromColor();
                 CalculatePositions();
             }
