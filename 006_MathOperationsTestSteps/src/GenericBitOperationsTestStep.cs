@@ -44,7 +44,7 @@ namespace MathOperationsTestSteps
                 // rewritten.
                 var expression = _context.CompileDynamic(Expression.Replace("Input1", "Integer1").Replace("Input2", "Integer2"));
                 // The cast unboxes, so the expression must yield exactly an int; any other result
-                // type throws and is only logged.
+                // type throws, is logged and gives the step Error.
                 IntegerResult = (int)expression.Evaluate();
                 
                 LimitCheck();
@@ -52,9 +52,10 @@ namespace MathOperationsTestSteps
                 
             } catch (System.Exception ex)
             {
-                // Any compile, evaluation or cast failure is logged, and the limit check and
-                // publishing are skipped for this run.
+                // Any compile, evaluation or cast failure is logged and gives the step Error, and
+                // the limit check and publishing are skipped for this run.
                 Log.Error(Log, ex.Message);
+                UpgradeVerdict(Verdict.Error);
             }
         }
     }

@@ -429,7 +429,7 @@ namespace MathOperationsTestSteps
                     case TypeEnum.Double:
                         // The other cases unbox directly and need the exact result type. Byte1 +
                         // Byte2 evaluates to int in Flee, as in C#, but 1.5 * Integer1 yields
-                        // double, which fails the int cast and is only logged.
+                        // double, which fails the int cast, is logged and gives the step Error.
                         DoubleResult = (double)result;
                         break;
                     case TypeEnum.Float:
@@ -456,6 +456,7 @@ namespace MathOperationsTestSteps
             catch (Exception e)
             {
                 Log.Error(Log, e.Message);
+                UpgradeVerdict(Verdict.Error);
             }
         }
 

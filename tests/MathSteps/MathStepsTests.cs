@@ -56,12 +56,13 @@ namespace Tests.MathSteps
         }
 
         [Fact]
-        public void GenericMathOperationOnlyLogsAResultOfTheWrongType()
+        public void GenericMathOperationLogsAResultOfTheWrongTypeAsError()
         {
             var step = new GenericOperationsStep { Type = TypeEnum.Integer, Integer1 = 2, Expression = "1.5 * Input1" };
             var (run, log) = PlanRunner.Run(step);
             Assert.Equal(0, step.IntegerResult);
-            Assert.Equal(Verdict.NotSet, step.Verdict);
+            Assert.Equal(Verdict.Error, step.Verdict);
+            Assert.Equal(Verdict.Error, run.Verdict);
             Assert.Contains("Specified cast is not valid", log);
         }
 
@@ -73,6 +74,15 @@ namespace Tests.MathSteps
             var step = new GenericBitOperationsTestStep { Integer1 = input1, Integer2 = input2, Expression = expression };
             PlanRunner.Run(step);
             Assert.Equal(expected, step.IntegerResult);
+        }
+
+        [Fact]
+        public void GenericBitwiseOperationThatFailsToCompileIsAnError()
+        {
+            var step = new GenericBitOperationsTestStep { Integer1 = 3, Expression = "Lsh(Input1," };
+            var (run, log) = PlanRunner.Run(step);
+            Assert.Equal(Verdict.Error, step.Verdict);
+            Assert.Contains("SyntaxError", log);
         }
 
         [Fact]
