@@ -61,6 +61,23 @@ namespace Tests.Reports
             return plan;
         }
 
+        /// <summary>
+        /// Runs the action with the working folder set to folder.
+        /// </summary>
+        private static void InFolder(string folder, Action action)
+        {
+            var current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+            }
+        }
+
         private static string[] Pages(string path)
         {
             using (var document = PdfDocument.Open(path))
@@ -92,17 +109,9 @@ namespace Tests.Reports
             while (!File.Exists(Path.Combine(root, "Program.sln")))
                 root = Path.GetDirectoryName(root);
             var longReport = Path.Combine(_folder, "LongReport.pdf");
-            var folder = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = root;
-            try
-            {
-                var output = PlanRunner.Console(() => Example.Program.Main(new[] { "examples/Example/Report.TapPlan", "--report", _folder }));
-                Assert.Contains("Report written: " + longReport, output);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = folder;
-            }
+            var output = "";
+            InFolder(root, () => output = PlanRunner.Console(() => Example.Program.Main(new[] { "examples/Example/Report.TapPlan", "--report", _folder })));
+            Assert.Contains("Report written: " + longReport, output);
             var pages = Pages(longReport);
             foreach (var field in new[] { "DUT NAME: PSU-12", "DUT PN: PN-1200-24", "DUT SN: SN0042", "DUT REVISION: B", "OPERATOR NAME: Ada", "STATION: Bench 3", "TEST SOFTWARE VERSION: 1.2.0" })
                 Assert.Contains(field, pages[0]);
@@ -232,17 +241,8 @@ namespace Tests.Reports
         public void ReportsNamedWithoutAFolderAreWrittenInTheWorkingFolder()
         {
             Directory.CreateDirectory(_folder);
-            var folder = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = _folder;
-            try
-            {
-                var listener = new PDFReportResultListener { LongReportPath = "long.pdf", ShortReportPath = "short.pdf" };
-                PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5))), listener);
-            }
-            finally
-            {
-                Environment.CurrentDirectory = folder;
-            }
+            var listener = new PDFReportResultListener { LongReportPath = "long.pdf", ShortReportPath = "short.pdf" };
+            InFolder(_folder, () => PlanRunner.Run(Plan(Group("Supply", Multiply("Voltage", 7, 5))), listener));
             Assert.True(File.Exists(Path.Combine(_folder, "long.pdf")));
             Assert.True(File.Exists(Path.Combine(_folder, "short.pdf")));
         }
