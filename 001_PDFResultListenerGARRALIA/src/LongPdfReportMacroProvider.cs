@@ -57,7 +57,7 @@ namespace PDFResultListener_GARRALIA
         /// always 1, and the column count is half the macro count plus one (for example, 11 macros
         /// give 6).
         /// </summary>
-        public static (List<TableDataModel> coverPageData, int numberOfRows, int numberOfCoulumns) GetLongReportCoverPageData(StepResultModel currentStepResultModelTree, string coverPageMacroString) { 
+        public static (List<TableDataModel> coverPageData, int numberOfRows, int numberOfColumns) GetLongReportCoverPageData(StepResultModel currentStepResultModelTree, string coverPageMacroString) { 
             var macroCollection = GetLongReportCoverPageMacros(currentStepResultModelTree).GetEnumerator();
             var coverPageMacros = SplitMacroString(coverPageMacroString);
             List<TableDataModel> coverPageData = new List<TableDataModel>();
@@ -66,15 +66,15 @@ namespace PDFResultListener_GARRALIA
             int currentColumn = 1;
             int maxColumn = coverPageMacros.Where(x => !string.IsNullOrEmpty(x)).Count() / 2 + 1;
 
-            foreach (var cPMacro in coverPageMacros)
+            foreach (var coverPageMacro in coverPageMacros)
             {
                 // Scans every provided macro, not just the first match, and adds a cell for each
                 // one whose name equals the requested macro. Unknown names add nothing.
                 while(macroCollection.MoveNext())
                 {
-                    if (macroCollection.Current.Item1 == cPMacro)
+                    if (macroCollection.Current.Item1 == coverPageMacro)
                     {
-                        var _data = new TableDataModel()
+                        var data = new TableDataModel()
                         {
                             Row = currentRow,
                             Column = currentColumn,
@@ -82,10 +82,10 @@ namespace PDFResultListener_GARRALIA
                             Value = macroCollection.Current.Item2
                         };
 
-                        _data.NameWidth = 30;
-                        _data.ValueWidth = 30;
+                        data.NameWidth = 30;
+                        data.ValueWidth = 30;
 
-                        coverPageData.Add(_data);
+                        coverPageData.Add(data);
                     }
                 }
                 // The enumerator is exhausted after one scan, so a fresh one is needed for each
@@ -119,23 +119,23 @@ namespace PDFResultListener_GARRALIA
             var stepResultMacros = SplitMacroString(stepResultMacroString);
             List<TableDataModel> stepResultData = new List<TableDataModel>();
 
-            StepResultModel _parentModel = currentStepResultModelTree;
+            StepResultModel parentModel = currentStepResultModelTree;
             int indentCount = 0;
             // Walks up the parent chain until the root model, whose Step is null. Each level adds
             // two indent units, so a step three levels deep gets 6.
-            while (_parentModel.Step != null)
+            while (parentModel.Step != null)
             {
-                _parentModel = _parentModel.Parent;
+                parentModel = parentModel.Parent;
                 indentCount += 2;
             }
 
-            foreach (var rPMacro in stepResultMacros)
+            foreach (var resultMacro in stepResultMacros)
             {
                 while (macroCollection.MoveNext())
                 {
-                    if (macroCollection.Current.Item1 == rPMacro)
+                    if (macroCollection.Current.Item1 == resultMacro)
                     {
-                        var _data = new TableDataModel()
+                        var data = new TableDataModel()
                         {
                             Name = macroCollection.Current.Item1,
                             Value = macroCollection.Current.Item2,
@@ -143,24 +143,24 @@ namespace PDFResultListener_GARRALIA
 
                         // Only the Order column carries the nesting indent, so the hierarchy shows
                         // in a single column.
-                        if (_data.Name == "Order")
+                        if (data.Name == "Order")
                         {
-                            _data.IndentCount = indentCount;
+                            data.IndentCount = indentCount;
                         }
                         else
                         {
-                            _data.IndentCount = 0;
+                            data.IndentCount = 0;
                         }
 
                         // Measures widths in pixels with the GDI font metrics, so the results
                         // depend on the machine's DPI and the fonts installed.
                         using (var nameFont = new System.Drawing.Font("Segoe UI", 14, FontStyle.Bold))
-                            _data.NameWidth = TextRenderer.MeasureText(_data.Name, nameFont).Width;
+                            data.NameWidth = TextRenderer.MeasureText(data.Name, nameFont).Width;
                         // A null value is measured the same as empty text instead of throwing.
                         using (var valueFont = new System.Drawing.Font("Segoe UI", 10, FontStyle.Regular))
-                            _data.ValueWidth = TextRenderer.MeasureText(_data.Value?.ToString(), valueFont).Width;
+                            data.ValueWidth = TextRenderer.MeasureText(data.Value?.ToString(), valueFont).Width;
 
-                        stepResultData.Add(_data);
+                        stepResultData.Add(data);
                     }
                 }
                 macroCollection = GetLongReportResultMacros(currentStepResultModelTree).GetEnumerator();

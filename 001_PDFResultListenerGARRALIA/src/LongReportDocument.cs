@@ -171,23 +171,23 @@ namespace PDFResultListener_GARRALIA
                 {
                     while (resultData.MoveNext())
                     {
-                        IContainer Container(IContainer iContainer)
+                        IContainer HeaderCellStyle(IContainer iContainer)
                         {
                             return iContainer.DefaultTextStyle(x => x.SemiBold()).PaddingVertical(5).BorderBottom(1)
                                 .BorderColor("#000000");
                         }
 
-                        var IContainer = header.Cell().Element(Container);
+                        var headerCell = header.Cell().Element(HeaderCellStyle);
                         // Name and Order are left-aligned, and every other header is centred, to
                         // match the body cells.
                         if (resultData.Current.Name == "Name" || resultData.Current.Name == "Order")
                         {
-                            IContainer.Text(resultData.Current.Name)
+                            headerCell.Text(resultData.Current.Name)
                                 .Style(_tableHeaderTextStyle);
                         }
                         else
                         {
-                            IContainer.AlignCenter().Text(resultData.Current.Name)
+                            headerCell.AlignCenter().Text(resultData.Current.Name)
                                 .Style(_tableHeaderTextStyle);
                         }
 
@@ -411,9 +411,6 @@ namespace PDFResultListener_GARRALIA
             // The cover page reads the root's first child, so the tree must have at least one
             // child. This also sets the field that ComposeCoverPage reads.
             currentStepResultModelTree = model.Children[0];
-            var coverPageData = LongPdfReportMacroProvider.GetLongReportCoverPageData(currentStepResultModelTree, _headerMacro);
-            var resultData = coverPageData.coverPageData;
-            var resultTestCoverData = resultData.GetEnumerator();
 
             return container.Page(page =>
             {
@@ -427,7 +424,7 @@ namespace PDFResultListener_GARRALIA
         {
             var subModels = stepResultModelTree.Descendants().Where(x => x.Step != null)
                 .Where(x => x.IsGroup && !x.IsSubGroup);
-            var failedTestSteps = 0;
+            var publishedBlocks = 0;
             foreach (var model in subModels)
             {
                 if (model.EnablePublish)
@@ -435,11 +432,11 @@ namespace PDFResultListener_GARRALIA
                     if (!(model.Children.All(x => x.Result.Status == Verdict.NotSet.ToString()) ||
                           model.Result.Status == "Skipped"))
                         if (model.Result.Status != Verdict.NotSet.ToString())
-                            failedTestSteps++;
+                            publishedBlocks++;
                 }
             }
 
-            if (failedTestSteps == 0)
+            if (publishedBlocks == 0)
             {
                 return false;
             }

@@ -223,7 +223,7 @@ namespace PDFResultListener_GARRALIA
             {
                 var window = new TestCompletedWindow(verdict);
                 window.ShowDialog();
-                note = window.OperatoreNote;
+                note = window.OperatorNote;
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();

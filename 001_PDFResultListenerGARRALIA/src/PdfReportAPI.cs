@@ -187,11 +187,11 @@ namespace PDFResultListener_GARRALIA
 		{
 			foreach (var childModel in rootModel.Children.Where(x => x.IsStepEnabled))
 			{
-				BFSRecursive(childModel, "");
+				OrderRecursive(childModel, "");
 			}
 		}
 
-		internal static void BFSRecursive(StepResultModel traverseModel, string parentNumber)
+		internal static void OrderRecursive(StepResultModel traverseModel, string parentNumber)
 		{
 			var siblingEnabledModels = new List<StepResultModel>();
 			// Top-level groups count only enabled published siblings; every other step counts
@@ -221,7 +221,7 @@ namespace PDFResultListener_GARRALIA
 			// 0.
 			foreach (var childModel in traverseModel.Children)
 			{
-				BFSRecursive(childModel, orderResetNumber);
+				OrderRecursive(childModel, orderResetNumber);
 			}
 		}
 	}

@@ -82,9 +82,9 @@ namespace PDFResultListener_GARRALIA
         /// </summary>
         public ResultModel Clone()
         {
-            var boxedCopy = (ResultModel)this.MemberwiseClone();
-            boxedCopy.Data = this.Data?.Clone();
-            return boxedCopy;
+            var copy = (ResultModel)this.MemberwiseClone();
+            copy.Data = this.Data?.Clone();
+            return copy;
         }
     }
 }

@@ -211,7 +211,6 @@ namespace PDFResultListener_GARRALIA
         void ComposeHeader(IContainer container)
         {
             var (headerDataList, maxRow, maxColumn) = ShortPdfReportMacroProvider.GetShortReportHeaderData(_currentStepResultModelTree, _headerMacro, _planRun);
-            var headerData = headerDataList.GetEnumerator();
 
             container
            .Background("#eeeeee")
@@ -233,8 +232,6 @@ namespace PDFResultListener_GARRALIA
                        columns.RelativeColumn(countTable.Current.Width);
                    }
                    columns.ConstantColumn(160);
-
-                   headerData = headerDataList.GetEnumerator();
                });
 
                foreach (var header in headerDataList)
@@ -352,8 +349,6 @@ namespace PDFResultListener_GARRALIA
             // throws here.
             _currentStepResultModelTree = model.Children[0];
 
-            var (coverPageItemList, maxRow, maxColumn) = LongPdfReportMacroProvider.GetLongReportCoverPageData(_currentStepResultModelTree, _headerMacro);
-            var enumerator = coverPageItemList.GetEnumerator();
             container
                 .Page(page =>
                 {

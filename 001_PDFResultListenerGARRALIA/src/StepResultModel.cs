@@ -35,18 +35,18 @@ namespace PDFResultListener_GARRALIA
                     return StepType.Null;
                 else
                 {
-                    var builtInType = Step.GetType();
+                    var stepType = Step.GetType();
                     // The loop check comes before the Children check so a loop step with children
                     // still reports LoopBlock and not TestBlock.
-                    if (builtInType.IsSubclassOf(typeof(LoopTestStep)))
+                    if (stepType.IsSubclassOf(typeof(LoopTestStep)))
                         return StepType.LoopBlock;
                     else if (Children.Any())
                         return StepType.TestBlock;
-                    else if (builtInType.IsSubclassOf(typeof(ExtTestStep)))
+                    else if (stepType.IsSubclassOf(typeof(ExtTestStep)))
                         return StepType.ExtTestStep;
-                    else if (builtInType.IsSubclassOf(typeof(ImagePublishingStep)))
+                    else if (stepType.IsSubclassOf(typeof(ImagePublishingStep)))
                         return StepType.ImagePublishingStep;
-                    else if (builtInType.IsSubclassOf(typeof(InformativeTestStepBase)))
+                    else if (stepType.IsSubclassOf(typeof(InformativeTestStepBase)))
                         return StepType.InformativeStep;
                     else
                         return StepType.TestStep;
@@ -138,20 +138,20 @@ namespace PDFResultListener_GARRALIA
         public void InsertResultModelValue(Guid stepId, StepResultModel loopModel, ResultModel value)
         {
             var subtree = Descendants();
-            // Shallow copy, so t shares its Parent and its Children list with the node it was
+            // Shallow copy, so it shares its Parent and its Children list with the node it was
             // copied from.
-            var t = (StepResultModel)subtree.First(x => x.Id == stepId).MemberwiseClone();
-            var parent = t.Parent;
+            var copy = (StepResultModel)subtree.First(x => x.Id == stepId).MemberwiseClone();
+            var parent = copy.Parent;
             // Add loop iteration 1 to loop block
             if (value.RunCount == 1)
             {
                 loopModel.Children.Add(parent.Children[0]);
                 parent.Children.RemoveAt(0);
             }
-            t.Result = value;
+            copy.Result = value;
             // The run count becomes a name suffix, e.g. "Measure" on run 2 becomes "Measure 2".
-            t.Name += $" {value.RunCount}";
-            loopModel.Children.Add(t);
+            copy.Name += $" {value.RunCount}";
+            loopModel.Children.Add(copy);
         }
 
         private static int GetIterationCount(StepResultModel parentModel)

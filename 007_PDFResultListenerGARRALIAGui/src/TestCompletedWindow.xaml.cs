@@ -11,7 +11,7 @@ namespace PDFResultListener_GARRALIA.Gui
         /// Set only when OK is clicked. Closing through the title-bar close button leaves it null,
         /// not an empty string.
         /// </summary>
-        public string OperatoreNote { get; set; }
+        public string OperatorNote { get; set; }
         public Verdict Verdict { get; }
         /// <summary>
         /// Shows the verdict as a message, an icon style and a brush. Each resource key must exist
@@ -64,7 +64,7 @@ namespace PDFResultListener_GARRALIA.Gui
         private void ButtonBase_OnClick(object sender, RoutedEventArgs e)
         {
             // Copies the note before Close so it stays readable after the window is gone.
-            OperatoreNote = OperatorNoteTextBox.Text;
+            OperatorNote = OperatorNoteTextBox.Text;
             Close();
         }
 

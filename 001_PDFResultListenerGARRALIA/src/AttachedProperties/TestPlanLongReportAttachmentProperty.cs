@@ -35,9 +35,9 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
             return TestPlanLongReportAttachmentTypeData.TestPlanLongReportAttachmentMember.GetValue(plan) as string;
         }
 
-        public static void SetValue(TestPlan plan, string version)
+        public static void SetValue(TestPlan plan, string path)
         {
-            TestPlanLongReportAttachmentTypeData.TestPlanLongReportAttachmentMember.SetValue(plan, version);
+            TestPlanLongReportAttachmentTypeData.TestPlanLongReportAttachmentMember.SetValue(plan, path);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
     /// </summary>
     public class TestPlanShortReportAttachmentProperty
     {
-        private static TraceSource _longReportLog = Log.CreateSource("Long Report Attachment");
+        private static TraceSource _shortReportLog = Log.CreateSource("Long Report Attachment");
         /// <summary>
         /// True only when the stored path names an existing file; a null path gives false. Any
         /// exception is logged and also gives false.
@@ -26,7 +26,7 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
             }
             catch (Exception e)
             {
-                Log.Error(_longReportLog, e);
+                Log.Error(_shortReportLog, e);
                 return false;
             }
         }
@@ -39,9 +39,9 @@ namespace PDFResultListener_GARRALIA.AttachedProperties
             return TestPlanShortReportAttachmentTypeData.TestPlanShortReportAttachmentMember.GetValue(plan) as string;
         }
 
-        public static void SetValue(TestPlan plan, string version)
+        public static void SetValue(TestPlan plan, string path)
         {
-            TestPlanShortReportAttachmentTypeData.TestPlanShortReportAttachmentMember.SetValue(plan, version);
+            TestPlanShortReportAttachmentTypeData.TestPlanShortReportAttachmentMember.SetValue(plan, path);
         }
     }
 }
