@@ -15,8 +15,7 @@ public class BoolToHiddenVisibilityConverter : IValueConverter
     {
         if(value is bool == true)
         {
-            var val = (bool)value;
-            if (val)
+            if ((bool)value)
             {
                 return Visibility.Collapsed;
             }

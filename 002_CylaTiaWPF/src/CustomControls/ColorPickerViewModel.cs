@@ -276,10 +276,9 @@ public class ColorPickerViewModel : ObservableObject, IDisposable
         if (hue < 0.0f) hue += 360.0f;
 
         float radius = chroma / Math.Max(0.0001f, v);
-        float angle = hue;
 
-        float x = radius * (float)Math.Cos(angle * Math.PI / 180);
-        float y = radius * (float)Math.Sin(angle * Math.PI / 180);
+        float x = radius * (float)Math.Cos(hue * Math.PI / 180);
+        float y = radius * (float)Math.Sin(hue * Math.PI / 180);
 
         // Maps the unit circle's -1..1 to 0..1, which is then scaled to a 256-unit square and
         // offset by 7.5.
