@@ -27,9 +27,9 @@ namespace expressions_step
         {
             get
             {
-                var variable = ComponentSettings<Variables.GlobalVariableSettings>.Current.Variables.ToList();
+                var globalVariables = ComponentSettings<Variables.GlobalVariableSettings>.Current.Variables.ToList();
                 var localVariables = global::Variables.ViewModels.LocalVariablesPanelViewModel.LocalVariablesTable;
-                return variable.Concat(localVariables);
+                return globalVariables.Concat(localVariables);
             }
         }
 
