@@ -182,7 +182,6 @@ namespace OpenTap.Installer
         /// </summary>
         public int UninstallInstallation(Action<bool, string> logCallback)
         {
-            int exitcode = 0;
             switch (Type)
             {
                 case ExistingInstallationType.WIX:
@@ -204,7 +203,7 @@ namespace OpenTap.Installer
                     }
             }
 
-            return exitcode;
+            return 0;
         }
 
         public void RemoveInstallationKey()

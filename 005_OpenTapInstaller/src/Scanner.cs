@@ -158,9 +158,9 @@ namespace OpenTap.Installer
             }
         }
 
-        void Error(string v)
+        void Error(string message)
         {
-            AddToken(OptionToken.Error, v, idx);
+            AddToken(OptionToken.Error, message, idx);
         }
     }
 }

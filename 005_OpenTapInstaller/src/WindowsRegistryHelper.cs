@@ -62,14 +62,14 @@ namespace OpenTap.Installer
             
             try
             {
-                long total_size = 0L;
+                long totalSize = 0L;
                 var d = new DirectoryInfo(viewModel.Destination);
                 foreach (var fi in d.GetFiles("*", SearchOption.AllDirectories))
                 {
-                    total_size += fi.Length;
+                    totalSize += fi.Length;
                 }
                 // Stored as KB in a DWord. For example, 3,145,728 bytes becomes 3072.
-                reg.SetValue("EstimatedSize", total_size / 1024, RegistryValueKind.DWord);
+                reg.SetValue("EstimatedSize", totalSize / 1024, RegistryValueKind.DWord);
             }
             catch
             {
@@ -142,20 +142,20 @@ namespace OpenTap.Installer
                 // anything.
                 if (request32bit && IntPtr.Size == 8)
                 {
-                    var x64path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Replace("Program Files", "Program Files (x86)"), @"dotnet\dotnet.exe");
-                    if (!File.Exists(x64path))
-                        return false;
-                    else
-                        dotnet = x64path;
-                }
-
-                else if (IntPtr.Size == 8)
-                {
-                    var x86path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"dotnet\dotnet.exe");
+                    var x86path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).Replace("Program Files", "Program Files (x86)"), @"dotnet\dotnet.exe");
                     if (!File.Exists(x86path))
                         return false;
                     else
                         dotnet = x86path;
+                }
+
+                else if (IntPtr.Size == 8)
+                {
+                    var x64path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), @"dotnet\dotnet.exe");
+                    if (!File.Exists(x64path))
+                        return false;
+                    else
+                        dotnet = x64path;
                 }
 
                 // Both runtimes and SDKs are listed; any output line containing "6." counts as a

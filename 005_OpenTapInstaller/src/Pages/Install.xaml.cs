@@ -58,10 +58,10 @@ namespace OpenTap.Installer.Pages
                 {
                     LogHeader($"Installing .NET 4.8 Framework. This can take a while...");
                     int exitCode;
-                    if (File.Exists("ndp48-x86-x64.exe"))
-                        exitCode = ProcessHelpers.Exec("ndp48-x86-x64.exe", $"/passive /promptrestart", logStdout, null);
+                    if (File.Exists(Constants.DOTNET48_OFFLINE_INSTALLER))
+                        exitCode = ProcessHelpers.Exec(Constants.DOTNET48_OFFLINE_INSTALLER, $"/passive /promptrestart", logStdout, null);
                     else
-                        exitCode = ProcessHelpers.Exec("ndp48-web.exe", $"/passive /promptrestart", logStdout, null);
+                        exitCode = ProcessHelpers.Exec(Constants.DOTNET48_WEB_INSTALLER, $"/passive /promptrestart", logStdout, null);
 
                     // Net48 on some versions of windows require kb4474419 to be installed. Only Win7 SP1, Win2008 R2, Win2008, Vista SP2
                     // Not required on Win 8.1, Win10, Win Server 2012, Win Server 2012 R2, Win Server 2016, Win Server 2019
@@ -100,7 +100,7 @@ namespace OpenTap.Installer.Pages
 
                 if (!WindowsRegistryHelper.IsNet6Installed(MainWindow.ViewModel.InstallationOption == InstallationOption.X86))
                 {
-                    var filename = MainWindow.ViewModel.InstallationOption == InstallationOption.X86 ? "dotnet6-win-x86.exe" : "dotnet6-win-x64.exe";
+                    var filename = MainWindow.ViewModel.InstallationOption == InstallationOption.X86 ? Constants.DOTNET6_X86_OFFLINE_INSTALLER : Constants.DOTNET6_X64_OFFLINE_INSTALLER;
                     if (!File.Exists(filename))
                     {
                         const string x64RuntimeUrl = "https://download.visualstudio.microsoft.com/download/pr/bf058765-6f71-4971-aee1-15229d8bfb3e/c3366e6b74bec066487cd643f915274d/windowsdesktop-runtime-6.0.1-win-x64.exe";
@@ -333,9 +333,7 @@ namespace OpenTap.Installer.Pages
                         string args = action.Arguments;
                         foreach (var embed in embeds)
                         {
-                            string key = embed.Key;
-                            string content = embed.Value;
-                            args = args.Replace($"$({key})", content);
+                            args = args.Replace($"$({embed.Key})", embed.Value);
                         }
                         args = Environment.ExpandEnvironmentVariables(args);
 
@@ -588,19 +586,19 @@ namespace OpenTap.Installer.Pages
 
         private void CommandBinding_OnExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            if ((sender as System.Windows.Controls.ListView)?.SelectedItems is IList Items)
+            if ((sender as System.Windows.Controls.ListView)?.SelectedItems is IList items)
             {
-                int[] indices = new int[Items.Count];
-                for (int i = 0; i < Items.Count; i++)
-                    indices[i] = log.Items.IndexOf(Items[i]);
+                int[] indices = new int[items.Count];
+                for (int i = 0; i < items.Count; i++)
+                    indices[i] = log.Items.IndexOf(items[i]);
 
                 Array.Sort(indices);
-                String[] builder = indices.Distinct()
+                String[] lines = indices.Distinct()
                     .Where(o => o != -1).Select(o => log.Items[o] as LogMessageModel)
                     .Where(m => m?.Message != null).Select(m => m.Message)
                     .ToArray();
 
-                System.Windows.Forms.Clipboard.SetText(string.Join(Environment.NewLine, builder));
+                System.Windows.Forms.Clipboard.SetText(string.Join(Environment.NewLine, lines));
             }
         }
 
