@@ -54,7 +54,7 @@ namespace MathOperationsTestSteps
             {
                 // Any compile, evaluation or cast failure is logged and gives the step Error, and
                 // the limit check and publishing are skipped for this run.
-                Log.Error(Log, ex.Message);
+                OpenTap.Log.Error(Log, ex.Message);
                 UpgradeVerdict(Verdict.Error);
             }
         }

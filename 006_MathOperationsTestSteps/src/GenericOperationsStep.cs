@@ -455,7 +455,7 @@ namespace MathOperationsTestSteps
             }
             catch (Exception e)
             {
-                Log.Error(Log, e.Message);
+                OpenTap.Log.Error(Log, e.Message);
                 UpgradeVerdict(Verdict.Error);
             }
         }

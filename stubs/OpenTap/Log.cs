@@ -54,14 +54,6 @@ namespace OpenTap
             source.Write(LogEventType.Error, exception.Message, null);
         }
 
-        /// <summary>
-        /// The form a step's own Log property resolves to: Log.Error(Log, message) inside a step.
-        /// </summary>
-        public static void Error(this TraceSource log, TraceSource source, string message)
-        {
-            source.Write(LogEventType.Error, message, null);
-        }
-
         public static void Warning(this TraceSource source, string message, params object[] args)
         {
             source.Write(LogEventType.Warning, message, args);
