@@ -225,11 +225,11 @@ namespace PDFResultListener_GARRALIA
                    int count = maxColumn;
                    // Widest cells come first, so each of the maxColumn columns gets one of the
                    // larger widths; the extra fixed column holds the logo.
-                   var countTable = headerDataList.OrderByDescending(x => x.Width).GetEnumerator();
+                   var widestFirst = headerDataList.OrderByDescending(x => x.Width).GetEnumerator();
                    while (count-- > 0)
                    {
-                       countTable.MoveNext();
-                       columns.RelativeColumn(countTable.Current.Width);
+                       widestFirst.MoveNext();
+                       columns.RelativeColumn(widestFirst.Current.Width);
                    }
                    columns.ConstantColumn(160);
                });
