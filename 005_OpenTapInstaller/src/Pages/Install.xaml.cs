@@ -224,7 +224,7 @@ namespace OpenTap.Installer.Pages
                 // Install OpenTAP...
                 if (MainWindow.ViewModel.KeepExisting == false && MainWindow.ViewModel.InstallationOption != InstallationOption.NoTap)
                 {
-                    var opentap = MainWindow.Configuration.OpenTap.FirstOrDefault(o => o.Architecture.ToString().Equals(MainWindow.ViewModel.InstallationOption.ToString(), StringComparison.OrdinalIgnoreCase));
+                    var opentap = MainWindow.Configuration.OpenTap.FirstOrDefault(o => o.Architecture.Equals(MainWindow.ViewModel.InstallationOption.ToString(), StringComparison.OrdinalIgnoreCase));
 
                     // Download OpenTAP if it is needed...
                     var tappackage = Path.Combine("opentap",MainWindow.ViewModel.InstallationOption.ToString(), "opentap.TapPackage");
